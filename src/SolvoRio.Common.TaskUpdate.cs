@@ -1,7 +1,7 @@
 using System;
 using System.Data.OleDb;
-using SolvoRio.Common.Resources;
-using SolvoRio.Common.Other_DBComponents;
+using SolvoRio.Library_Resources;
+using SolvoRio.Library.Other_DBComponents;
 using System.Windows.Forms;
 
 namespace SolvoRio.Common.TaskUpdate
