@@ -93,7 +93,6 @@ sealed class TdsSession(TcpClient client, string pgConnectionString)
 
 	byte[] Login()
 	{
-		var w = new BinaryWriter(new MemoryStream());
 		try
 		{
 			db = new NpgsqlConnection(pgConnectionString);
@@ -101,10 +100,9 @@ sealed class TdsSession(TcpClient client, string pgConnectionString)
 		}
 		catch (Exception e)
 		{
-			WriteError(w, e.Message);
-			WriteDone(w, DoneError, 0, 0);
-			return ToArray(w);
+			return ErrorReply(e.Message);
 		}
+		var w = new BinaryWriter(new MemoryStream());
 		// ENVCHANGE 7: the SQL collation, which SqlClient writes into its NVARCHAR parameters.
 		w.Write((byte)0xE3);
 		w.Write((ushort)8);
@@ -138,22 +136,20 @@ sealed class TdsSession(TcpClient client, string pgConnectionString)
 		for (int i = 0; r.BaseStream.Position < body.Length; i++)
 		{
 			string name = Encoding.Unicode.GetString(r.ReadBytes(r.ReadByte() * 2));
-			r.ReadByte();
+			r.ReadByte(); // status
 			byte type = r.ReadByte();
-			if (type == NVarChar)
+			// TYPE_INFO: NVARCHAR's maximum length and collation, the other types' maximum length.
+			NpgsqlDbType dbType;
+			switch (type)
 			{
-				r.ReadUInt16();
-				r.ReadBytes(Collation.Length);
+				case NVarChar: dbType = NpgsqlDbType.Text; r.ReadBytes(2 + Collation.Length); break;
+				case BitN: dbType = NpgsqlDbType.Boolean; r.ReadByte(); break;
+				case FltN: dbType = NpgsqlDbType.Double; r.ReadByte(); break;
+				case MoneyN: dbType = NpgsqlDbType.Numeric; r.ReadByte(); break;
+				case DateTimN: dbType = NpgsqlDbType.Timestamp; r.ReadByte(); break;
+				default: return ErrorReply($"Parameter type 0x{type:X2} is not supported");
 			}
-			else if (type is IntN or BitN or FltN or MoneyN or DateTimN)
-			{
-				r.ReadByte();
-			}
-			else
-			{
-				return ErrorReply($"Parameter type 0x{type:X2} is not supported");
-			}
-			var (dbType, value) = ReadValue(r, type);
+			object value = ReadValue(r, type);
 			if (i == 0)
 				sql = (string)value;
 			else if (i > 1)
@@ -162,43 +158,28 @@ sealed class TdsSession(TcpClient client, string pgConnectionString)
 		return Execute(sql, parameters);
 	}
 
-	static (NpgsqlDbType, object) ReadValue(BinaryReader r, byte type)
+	static object ReadValue(BinaryReader r, byte type)
 	{
 		if (type == NVarChar)
 		{
 			ushort length = r.ReadUInt16();
-			return (NpgsqlDbType.Text, length == 0xFFFF ? DBNull.Value : Encoding.Unicode.GetString(r.ReadBytes(length)));
+			return length == 0xFFFF ? DBNull.Value : Encoding.Unicode.GetString(r.ReadBytes(length));
 		}
-		byte size = r.ReadByte();
+		// The other types give their value's length first: 0 for a null.
+		if (r.ReadByte() == 0)
+			return DBNull.Value;
 		switch (type)
 		{
-			case IntN:
-				return (NpgsqlDbType.Bigint, size switch
-				{
-					0 => DBNull.Value,
-					1 => (long)r.ReadByte(),
-					2 => (long)r.ReadInt16(),
-					4 => (long)r.ReadInt32(),
-					_ => r.ReadInt64(),
-				});
 			case BitN:
-				return (NpgsqlDbType.Boolean, size == 0 ? DBNull.Value : r.ReadByte() != 0);
+				return r.ReadByte() != 0;
 			case FltN:
-				return (NpgsqlDbType.Double, size switch { 0 => DBNull.Value, 4 => (double)r.ReadSingle(), _ => r.ReadDouble() });
+				return r.ReadDouble();
 			case MoneyN:
-				return (NpgsqlDbType.Numeric, size switch
-				{
-					0 => DBNull.Value,
-					4 => r.ReadInt32() / 10000m,
-					_ => ((long)r.ReadInt32() << 32 | r.ReadUInt32()) / 10000m,
-				});
+				return ((long)r.ReadInt32() << 32 | r.ReadUInt32()) / 10000m;
 			default:
-				if (size == 0)
-					return (NpgsqlDbType.Timestamp, DBNull.Value);
-				if (size == 4)
-					return (NpgsqlDbType.Timestamp, BaseDate.AddDays(r.ReadUInt16()).AddMinutes(r.ReadUInt16()));
+				// DATETIME: days since 1900-01-01, then three-hundredths of a second since midnight.
 				DateTime day = BaseDate.AddDays(r.ReadInt32());
-				return (NpgsqlDbType.Timestamp, day.AddTicks((long)Math.Round(r.ReadUInt32() * 100000L / 3.0)));
+				return day.AddTicks((long)Math.Round(r.ReadUInt32() * 100000L / 3.0));
 		}
 	}
 
