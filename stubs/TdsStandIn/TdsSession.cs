@@ -13,6 +13,7 @@ sealed class TdsSession(TcpClient client, string pgConnectionString)
 	const byte IntN = 0x26, BitN = 0x68, FltN = 0x6D, MoneyN = 0x6E, DateTimN = 0x6F, NVarChar = 0xE7;
 	const ushort DoneError = 0x02, DoneCount = 0x10, CurCmdSelect = 0xC1;
 	const int PacketSize = 4096;
+	const string ServerName = "TdsStandIn";
 	static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 	static readonly DateTime BaseDate = new DateTime(1900, 1, 1);
 
@@ -111,12 +112,11 @@ sealed class TdsSession(TcpClient client, string pgConnectionString)
 		w.Write(Collation);
 		w.Write((byte)0);
 		// LOGINACK: T-SQL interface, TDS 7.4.
-		const string program = "TdsStandIn";
 		w.Write((byte)0xAD);
-		w.Write((ushort)(1 + 4 + 1 + program.Length * 2 + 4));
+		w.Write((ushort)(1 + 4 + 1 + ServerName.Length * 2 + 4));
 		w.Write((byte)1);
 		w.Write(new byte[] { 0x74, 0x00, 0x00, 0x04 });
-		WriteBVarChar(w, program);
+		WriteBVarChar(w, ServerName);
 		w.Write(new byte[] { 16, 0, 0, 0 });
 		WriteDone(w, 0, 0, 0);
 		return ToArray(w);
@@ -226,7 +226,7 @@ sealed class TdsSession(TcpClient client, string pgConnectionString)
 
 	static (byte Type, byte Size)[] WriteColumns(BinaryWriter w, NpgsqlDataReader reader)
 	{
-		var types = new (byte, byte)[reader.FieldCount];
+		var types = new (byte Type, byte Size)[reader.FieldCount];
 		w.Write((byte)0x81);
 		w.Write((ushort)types.Length);
 		for (int i = 0; i < types.Length; i++)
@@ -244,15 +244,15 @@ sealed class TdsSession(TcpClient client, string pgConnectionString)
 			};
 			w.Write(0u);
 			w.Write((ushort)0x0009);
-			w.Write(types[i].Item1);
-			if (types[i].Item1 == NVarChar)
+			w.Write(types[i].Type);
+			if (types[i].Type == NVarChar)
 			{
 				w.Write((ushort)8000);
 				w.Write(Collation);
 			}
 			else
 			{
-				w.Write(types[i].Item2);
+				w.Write(types[i].Size);
 			}
 			WriteBVarChar(w, reader.GetName(i));
 		}
@@ -313,15 +313,14 @@ sealed class TdsSession(TcpClient client, string pgConnectionString)
 	/// <summary>ERROR token: number 50000, state 1, class 16, so that SqlClient throws SqlException.</summary>
 	static void WriteError(BinaryWriter w, string message)
 	{
-		const string server = "TdsStandIn";
 		w.Write((byte)0xAA);
-		w.Write((ushort)(4 + 1 + 1 + 2 + message.Length * 2 + 1 + server.Length * 2 + 1 + 4));
+		w.Write((ushort)(4 + 1 + 1 + 2 + message.Length * 2 + 1 + ServerName.Length * 2 + 1 + 4));
 		w.Write(50000);
 		w.Write((byte)1);
 		w.Write((byte)16);
 		w.Write((ushort)message.Length);
 		w.Write(Encoding.Unicode.GetBytes(message));
-		WriteBVarChar(w, server);
+		WriteBVarChar(w, ServerName);
 		WriteBVarChar(w, "");
 		w.Write(1);
 	}
