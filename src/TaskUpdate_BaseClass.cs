@@ -122,8 +122,8 @@ namespace SolvoRio.Common.TaskUpdate
 			strSQL = "Select H.*, I.* FROM " + this.Table_STPLHDR
 				+ " AS H INNER JOIN " + this.Table_STPLITEM + " AS I ON H.TPL_CODE = I.TPL_CODE WHERE I.Doc_ID = '" + QuoteValue(this.Doc_ID) + "' AND I.TPL_CODE = 'HRM'";
 
-			bool A = DBConnect.GetTableRecords(Table_TplTask, strSQL, ref DBDataset);
-			if (!A)
+			bool Result = DBConnect.GetTableRecords(Table_TplTask, strSQL, ref DBDataset);
+			if (!Result)
 			{
 				MessageBox.Show("Fail to load table : " + this.Table_TplTask, "Task & Activities", MessageBoxButtons.OK, MessageBoxIcon.Stop);
 				return false;
@@ -131,10 +131,10 @@ namespace SolvoRio.Common.TaskUpdate
 
 			strSQL = "SELECT * FROM " + this.Table_Task + " WHERE Doc_ID = '" + QuoteValue(this.Doc_ID) + "'";
 
-			A = DBConnect.GetTableRecords(Table_Task, strSQL, ref DBDataset);
+			Result = DBConnect.GetTableRecords(Table_Task, strSQL, ref DBDataset);
 			// The TPL_CODE filter on the first query is fixed to one template, so only documents
 			// listed under that template can pass validation.
-			if (!A)
+			if (!Result)
 			{
 				MessageBox.Show("Fail to load table : " + this.Table_Task, "Task & Activities", MessageBoxButtons.OK, MessageBoxIcon.Stop);
 				return false;
@@ -143,31 +143,31 @@ namespace SolvoRio.Common.TaskUpdate
 			strSQL = "SELECT * FROM " + this.Table_Schdtl + " WHERE Job_No = '" + QuoteValue(this.Job_No) + "' AND Sub_Job = '" + QuoteValue(this.Sub_Job)
 				+ "' AND Doc_ID = '" + QuoteValue(this.Doc_ID) + "' AND BRANCH = '" + QuoteValue(this.BranchID) + "'";
 
-			A = DBConnect.GetTableRecords(Table_Schdtl, strSQL, ref DBDataset);
-			if (!A)
+			Result = DBConnect.GetTableRecords(Table_Schdtl, strSQL, ref DBDataset);
+			if (!Result)
 			{
 				MessageBox.Show("Fail to load table : " + this.Table_Schdtl, "Task & Activities", MessageBoxButtons.OK, MessageBoxIcon.Stop);
 				return false;
 			}
 
 			strSQL = "SELECT * FROM " + this.Ref_Table + ".dbo." + this.Table_UserAccount + " WHERE LTRIM(LoginID) = '" + QuoteValue(this.User_ID) + "'";
-			A = DBConnect.GetTableRecords(Table_UserAccount, strSQL, ref DBDataset);
-			if (!A)
+			Result = DBConnect.GetTableRecords(Table_UserAccount, strSQL, ref DBDataset);
+			if (!Result)
 			{
 				MessageBox.Show("Fail to load table : " + this.Table_UserAccount, "Task & Activities", MessageBoxButtons.OK, MessageBoxIcon.Stop);
 				return false;
 			}	
 
 			strSQL = "SELECT * FROM " + this.Table_MainTask + " WHERE JobNo = '" + QuoteValue(this.Job_No) + "' AND SubJob = '" + QuoteValue(this.Sub_Job) + "'";
-			A = DBConnect.GetTableRecords(Table_MainTask, strSQL, ref DBDataset);
-			if (!A)
+			Result = DBConnect.GetTableRecords(Table_MainTask, strSQL, ref DBDataset);
+			if (!Result)
 			{
 				MessageBox.Show("Fail to load table : " + this.Table_MainTask, "Task & Activities", MessageBoxButtons.OK, MessageBoxIcon.Stop);
 				return false;
 			}	
 
-			A = ValidateRecordTable();
-			if (!A)
+			Result = ValidateRecordTable();
+			if (!Result)
 				return false;
 			
 			return true;
