@@ -119,6 +119,8 @@ namespace SolvoRio.Common.TaskUpdate
 		{
 			string strSQL = "";
 		
+			// The TPL_CODE filter is fixed to one template, so only documents
+			// listed under that template can pass validation.
 			strSQL = "Select H.*, I.* FROM " + this.Table_STPLHDR
 				+ " AS H INNER JOIN " + this.Table_STPLITEM + " AS I ON H.TPL_CODE = I.TPL_CODE WHERE I.Doc_ID = '" + QuoteValue(this.Doc_ID) + "' AND I.TPL_CODE = 'HRM'";
 
@@ -132,8 +134,6 @@ namespace SolvoRio.Common.TaskUpdate
 			strSQL = "SELECT * FROM " + this.Table_Task + " WHERE Doc_ID = '" + QuoteValue(this.Doc_ID) + "'";
 
 			Result = DBConnect.GetTableRecords(Table_Task, strSQL, ref DBDataset);
-			// The TPL_CODE filter on the first query is fixed to one template, so only documents
-			// listed under that template can pass validation.
 			if (!Result)
 			{
 				MessageBox.Show("Fail to load table : " + this.Table_Task, "Task & Activities", MessageBoxButtons.OK, MessageBoxIcon.Stop);
@@ -238,7 +238,7 @@ namespace SolvoRio.Common.TaskUpdate
 						DBDataset.Tables[this.Table_UserAccount], "LoginID = '" + this.User_ID + "'")["NAME"].ToString().Trim();
 					General_Info.Assign_Toc = this.User_ID;
 					// For a new schedule entry the amount comes only from the caller, so the
-					// four-argument overload leaves it at 0.
+					// three-argument overload leaves it at 0.
 					General_Info.Amount = this.Amount;
 					General_Info.PurchaseCode = drTask["PurchaseCode"].ToString().Trim();
 					General_Info.Charge_Type = drTask["Charge_Type"].ToString().Trim();
